@@ -4,11 +4,9 @@ namespace ExchangeAnalytics
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows.Forms;
-    using ExtensionMethods;
     using Microsoft.Exchange.WebServices.Data;
     using Microsoft.Exchange.WebServices.Autodiscover;
     using Microsoft.Office.Interop.Excel;
-    using ExcelErrorHandler;
     using System.Diagnostics;
 
     public class Main
