@@ -58,23 +58,24 @@ namespace Microsoft.Exchange.WebServices.Data
             List<XElement> items = mailbox.Elements("Appointment").ToList();
             for (int i = 0; i < items.Count; i++)
             {
-                DateTime start = (DateTime)items[i].Attribute("start");
-                DateTime end = (DateTime)items[i].Attribute("end");
+                XElement item = items[i];
+                DateTime start = (DateTime)item.Attribute("start");
+                DateTime end = (DateTime)item.Attribute("end");
                 if (start < calendarView.EndDate && end > calendarView.StartDate)
                 {
-                    string organizer = (string)items[i].Attribute("organizer") ?? address;
+                    string organizer = (string)item.Attribute("organizer") ?? address;
                     results.Add(new Appointment
                     {
-                        Element = items[i],
+                        Element = item,
                         Id = new ItemId(address + "/" + (i + 1)),
                         Organizer = new EmailAddress(this.NameOf(organizer), organizer),
-                        Subject = (string)items[i].Attribute("subject"),
+                        Subject = (string)item.Attribute("subject"),
                         Start = start,
                         End = end,
-                        Categories = new StringList(items[i].Elements("Category").Select(c => c.Value)),
-                        IsAllDayEvent = (bool?)items[i].Attribute("allDay") ?? false,
-                        LegacyFreeBusyStatus = (LegacyFreeBusyStatus)Enum.Parse(typeof(LegacyFreeBusyStatus), (string)items[i].Attribute("status") ?? "Busy"),
-                        IsRecurring = (bool?)items[i].Attribute("recurring") ?? false,
+                        Categories = new StringList(item.Elements("Category").Select(c => c.Value)),
+                        IsAllDayEvent = (bool?)item.Attribute("allDay") ?? false,
+                        LegacyFreeBusyStatus = (LegacyFreeBusyStatus)Enum.Parse(typeof(LegacyFreeBusyStatus), (string)item.Attribute("status") ?? "Busy"),
+                        IsRecurring = (bool?)item.Attribute("recurring") ?? false,
                     });
                 }
             }
