@@ -391,7 +391,7 @@ namespace ExchangeAnalytics
                 calendarRange[row, col++] = appointment.UID;
                 calendarRange[row, col++] = appointment.EventID.ToString();
                 calendarRange[row, col++] = appointment.alias;
-                calendarRange[row, col++] = appointment.alias;
+                calendarRange[row, col++] = appointment.OrganizerEmail;
                 calendarRange[row, col++] = appointment.OrganizerName;
                 calendarRange[row, col++] = appointment.Subject;
                 calendarRange[row, col++] = appointment.StartDate;

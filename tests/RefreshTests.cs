@@ -51,9 +51,9 @@ namespace ExchangeAnalytics.Tests
             Assert.Equal(new[] { "bob", "ann" }, this.Rows("tblAliasList"));
             Assert.Equal(new[]
             {
-                "1000|bob@example.com/1|bob|bob|Ann|Review|20260310|14:00|60|False|2|False",
-                "1001|ann@example.com/1|ann|ann|Ann|Plan|20260302|09:00|90|False|2|True",
-                "1002|ann@example.com/2|ann|ann|Ann|Off|20260305|||True|3|False",
+                "1000|bob@example.com/1|bob|ann@example.com|Ann|Review|20260310|14:00|60|False|2|False",
+                "1001|ann@example.com/1|ann|ann@example.com|Ann|Plan|20260302|09:00|90|False|2|True",
+                "1002|ann@example.com/2|ann|ann@example.com|Ann|Off|20260305|||True|3|False",
             }, this.Rows("tblCalendar"));
             Assert.Equal(new[] { "1000|Review", "1001|Plan", "1002|Uncategorized" }, this.Rows("tblCategories"));
             Assert.Equal(new[] { "1000|Bob|Required", "1000|Ann|Required", "1001|x@other.org|Optional", "1001|Ann|Required", "1002|Ann|Required" }, this.Rows("tblAttendees"));
