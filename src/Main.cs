@@ -494,8 +494,8 @@ namespace ExchangeAnalytics
             // skipped. A repeated key makes Dictionary.Add throw.
             for (int r = 1; r <= categorygroupRange.EntireRow.Count; r++)
             {
-                string key = ((string)categorygroupRange[r, 1].Value2);
-                string value = ((string)categorygroupRange[r, 2].Value2);
+                string key = categorygroupRange[r, 1].Value2;
+                string value = categorygroupRange[r, 2].Value2;
                 if (null != key)
                     categoryGroups.Add(key, value);
             }
